@@ -1,0 +1,271 @@
+using System.Drawing;
+using System;
+using System.IO;
+using System.Drawing.Imaging;
+using System.Security.Cryptography;
+using System.Net;
+using System.Text;
+using System.Net.Mail;
+
+namespace Belribex.Web.Utils
+{
+    public class Tools
+    {
+        public static class Md5Cryptasyon
+        {
+            private static readonly byte[] IV = { 1, 2, 3, 4, 5, 6, 7, 8 };
+
+            private const string cryptoKey = "CRYPTO_KEY_PLACEHOLDER";
+
+            public static string Encrypt(string pCrypteText)
+            {
+                if (string.IsNullOrEmpty(pCrypteText))
+                    return string.Empty;
+                byte[] bytes = Encoding.ASCII.GetBytes(pCrypteText);
+                var tripleDESCryptoServiceProvider = new
+                   TripleDESCryptoServiceProvider();
+                var cryptoServiceProvider = new MD5CryptoServiceProvider();
+
+                tripleDESCryptoServiceProvider.Key =
+                   cryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(cryptoKey));
+                tripleDESCryptoServiceProvider.IV = IV;
+                string str =
+                   Convert.ToBase64String(tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+                return str;
+            }
+
+            public static string Decrypt(string sDecrypteText)
+            {
+                if (string.IsNullOrEmpty(sDecrypteText))
+                    return string.Empty;
+                byte[] inputBuffer = Convert.FromBase64String(sDecrypteText);
+                var tripleDESCryptoServiceProvider =
+                   new TripleDESCryptoServiceProvider();
+                var cryptoServiceProvider = new MD5CryptoServiceProvider();
+
+                tripleDESCryptoServiceProvider.Key =
+                   cryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(cryptoKey));
+                tripleDESCryptoServiceProvider.IV = IV;
+                string str =
+                   Encoding.ASCII.GetString(tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
+                return str;
+            }
+        }
+        
+        public static string Nvl(object pObj, string pDefaultValue = "")
+        {
+            try
+            {
+                if (pObj == null)
+                {
+                    return pDefaultValue;
+                }
+                
+                if (pObj.ToString() == "")
+                {
+                    return pDefaultValue;
+                }
+                else
+                {
+                    return pObj.ToString();
+                }
+            }
+            catch
+            {
+                return pDefaultValue;
+            }
+        }
+
+        public static int IsNumeric(string pMetin)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(pMetin) == true)
+                {
+                    return 0;
+                }
+
+                try
+                {
+                    int deger = int.Parse(pMetin);
+                    return deger;
+                }
+                catch
+                {
+                    return 0;
+                }
+
+            }
+            catch
+            {
+                return 0;
+            }
+        }
+
+        public static double RoundTL(double pDeger, int pVirguldenSonrakiBasamakSayisi = 2)
+        {
+            return Math.Round(pDeger, pVirguldenSonrakiBasamakSayisi);
+        }
+
+        public static bool SendMail(string pAlici, string pKonu, string pMesaj, string pGorunenIsim)
+        {
+            try
+            {
+                var mailMesaji = new MailMessage();
+                var kullanici = new NetworkCredential("noreply@mailhost.example", "SMTP_PASSWORD_PLACEHOLDER");
+
+                mailMesaji.To.Add(pAlici);
+                mailMesaji.Subject = pKonu;
+                mailMesaji.From = new MailAddress("noreply@mailhost.example", pGorunenIsim);
+                mailMesaji.IsBodyHtml = true;
+                mailMesaji.Body = pMesaj;
+
+                SmtpClient smtpClient = new SmtpClient("mail.mailhost.example")
+                                            {
+                                                Port = 587,
+                                                UseDefaultCredentials = false,
+                                                EnableSsl = false,
+                                                Credentials = kullanici
+                                            };
+                smtpClient.Send(mailMesaji);
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
+        }
+
+        public static string GetMoneyToText(string number)
+        {
+            int i = 0;
+            string tam = "";
+            while (i < number.Length && char.IsNumber(number[i]))
+            {
+                tam += number[i];
+                i++;
+            }
+            i++;
+            string ondalik = "";
+            while (i < number.Length && char.IsNumber(number[i]))
+            {
+                ondalik += number[i];
+                i++;
+            }
+            if (ondalik.Length != 0)
+            {
+                ondalik += "0";
+                ondalik = ondalik.Substring(0, 2);
+            }
+            int te = 0;
+            if (tam.Length % 3 == 0) te = tam.Length / 3; else te = (tam.Length / 3) + 1;
+            int q = tam.Length % 3;
+            int[] sayilar = new int[te];
+            int b = 0; if (q != 0) { sayilar[0] = int.Parse(tam.Substring(0, q)); b = 1; }
+            int qq = q;
+            while (qq + 2 < (tam.Length))
+            {
+                sayilar[b] = int.Parse(tam.Substring(qq, 3));
+                b++; qq += 3;
+            }
+            string cevap = "";
+            string[] ilk9 = {"","Bir" , "İki" , "Üç", "Dört"
+			, "Beş" , "Altı" , "Yedi" , "Sekiz" , "Dokuz" };
+            string[] onlar = {"" , "On" , "Yirmi" , "Otuz" , "Kırk"
+			, "Elli" , "Altmış" , "Yetmiş" , "Seksen" , "Doksan" , "Yüz" };
+            string[] sayibirimi = {"" , "Bin" , "Milyon"
+			, "Milyar" , "Trilyon" };
+            string[] kurustirilcek = { "TL", "KURUŞ" };
+            for (int bb = sayilar.Length - 1; bb >= 0; bb--)
+            {
+                string ara = "";
+                if (sayilar[bb] / 100 != 0)
+                {
+                    int denk = 1000;
+                    if ((sayilar[bb] % denk) / 100 == 1)
+                        ara = ara + onlar[10];
+                    else
+                        ara = ara + ilk9[((sayilar[bb] % denk) / 100)] + onlar[10];
+                }
+                if (sayilar[bb] / 10 != 0)
+                {
+                    int denk = 100;
+                    ara = ara + onlar[((sayilar[bb] % denk) / 10)];
+                }
+                int denk2 = 10;
+                ara = ara + ilk9[(sayilar[bb] % denk2)];
+                cevap = ara + sayibirimi[sayilar.Length - 1 - bb] + cevap;
+            }
+            if (cevap.Length >= 6)
+            {
+                if (cevap.Substring(0, 6) == "BirBin")
+                {
+                    cevap = cevap.Replace("BirBin", "Bin");
+                }
+            }
+            cevap = cevap + kurustirilcek[0];
+            if (ondalik != "")
+            {
+                if (int.Parse(ondalik) / 10 != 0)
+                    cevap = cevap + onlar[(int.Parse(ondalik) % 100) / 10];
+                cevap = cevap + ilk9[(int.Parse(ondalik) % 10)];
+                cevap = cevap + kurustirilcek[1];
+            }
+            return cevap;
+        }
+
+        public static byte[] ImageToByteArray(Image pimage)
+        {
+            try
+            {
+                using (var m = new MemoryStream())
+                {
+                    pimage.Save(m, ImageFormat.Jpeg);
+                    return m.ToArray();
+                }
+
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public static byte[] ImageToByteArray(Bitmap pimage)
+        {
+            try
+            {
+                using (var memory = new MemoryStream())
+                {
+                    pimage.Save(memory,ImageFormat.Bmp);
+                    return memory.ToArray();
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public static Image ByteArrayToImage(byte[] byteArrayIn)
+        {
+            try
+            {
+                using (var ms = new MemoryStream(byteArrayIn))
+                {
+                    Image returnImage = Image.FromStream(ms);
+                    return returnImage;
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public static string InjectInput(object InputValue)
+        {
+            return Convert.ToString(InputValue).Replace("'", "");
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using Belribex.WebNet.Servis.Repository;
+using Belribex.WebTools.Classes;
+using Belribex.WebTools.Classes.dbStruct;
+using System;
+using System.Globalization;
+using System.Web;
+using System.Web.Mvc;
+
+namespace Belribex.WebNet.Servis.Controllers
+{
+    public class GunlukLimitController : Controller
+    {
+        private const string ServerName = "203.0.113.10,1433\\MAINSQL";
+        private const string DataBase = "IMZANETSERVIS";
+        private const string DbUser = "sa";
+        private const string DbUserPw = "<db-password>";
+
+        public ActionResult Create()
+        {
+            var pId = Request.QueryString["pID"];
+            ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(string.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", pId);
+            ViewBag.KategoriGrupId = new SelectList(new DropDownList().GunlukLimitKategori(""), "ID", "ADI", pId);
+            return View();
+        }
+
+        [HttpPost]
+        public ActionResult Create(FormCollection collection)
+        {
+            try
+            {
+                string ogrenciId = collection["OGRENCIID"];
+                string kategoriId = collection["KATEGORIGRUPID"];
+                string gunlukLimit = collection["GUNLUKLIMIT"];
+                if (!string.IsNullOrEmpty(ogrenciId) && !string.IsNullOrEmpty(kategoriId) && !string.IsNullOrEmpty(gunlukLimit)
+                    && IsId(ogrenciId) && IsId(kategoriId) && IsAmount(gunlukLimit))
+                {
+                    var dt = SQL.GetDataTable(string.Format("SELECT * FROM dbo.DEF_OGRENCI_HARCAMALIMIT WHERE PERSONELID = {0} AND KATEGORIGRUPID = {1}", ogrenciId, kategoriId), ServerName, DataBase, DbUser, DbUserPw);
+                    if (dt.Rows.Count == 0)
+                    {
+                        StDbParamList stParam = new StDbParamList();
+                        stParam.Add("ID", dbStaticUtils.GetSequenceValue("SQE_DEF_OGRENCI_HARCAMALIMIT_ID"));
+                        stParam.Add("PERSONELID", ogrenciId);
+                        stParam.Add("GUNLUKLIMIT", gunlukLimit);
+                        stParam.Add("KATEGORIGRUPID", kategoriId);
+                        stParam.Add("ACIKLAMA", "Velisi Tarafından Web Portalından Limit Belirlenmiştir.");
+                        SQL.ExecuteTableInsert("DEF_OGRENCI_HARCAMALIMIT", stParam, true, true, "");
+                        ViewBag.Mesaj = "Günlük Harcama Limiti Güncellendi.";
+                    }
+                    else if (dt.Rows.Count == 1)
+                    {
+                        SQL.ExecuteNonQuery(string.Format("UPDATE DEF_OGRENCI_HARCAMALIMIT SET GUNLUKLIMIT = '{0}' WHERE PERSONELID = {1} AND KATEGORIGRUPID = {2}", gunlukLimit.Replace(",", "."), ogrenciId, kategoriId), ServerName, DataBase, DbUser, DbUserPw);
+                        ViewBag.Mesaj = "Günlük Harcama Limiti Güncellendi.";
+                    }
+                }
+                else
+                {
+                    ViewBag.Mesaj = "Lütfen Tüm Alanları Doldurunuz.";
+                }
+
+                var pId = Request.QueryString["pID"];
+                ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(string.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", pId);
+                ViewBag.KategoriGrupId = new SelectList(new DropDownList().GunlukLimitKategori(""), "ID", "ADI", pId);
+                return View();
+            }
+            catch
+            {
+                return View();
+            }
+
+        }
+
+        [HttpPost]
+        public ActionResult GetLimit(FormCollection form)
+        {
+            var id = form["ID"];
+            var kid = form["KategoriID"];
+            decimal limit = 0;
+            string str = "Bu kategori için belirlenmiş bir günlük harcama limiti bulunmuyor.";
+
+            if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(kid) && IsId(id) && IsId(kid))
+            {
+                var result = Utility.Nvl(SQL.ExecuteScalar(string.Format("SELECT GUNLUKLIMIT FROM dbo.DEF_OGRENCI_HARCAMALIMIT WHERE PERSONELID = {0} AND KATEGORIGRUPID = {1}", id, kid), ServerName, DataBase, DbUser, DbUserPw), "");
+                if (!string.IsNullOrEmpty(result))
+                {
+                    limit = Convert.ToDecimal(result);
+                    str = string.Format("Bu kategorideki Günlük Harcama Limiti {0} TL'dir.", limit);
+                }
+            }
+            else
+            {
+                str = "Lütfen öğrenciyi ve Satış Kategorisini Seçiniz.";
+            }
+            try
+            {
+                var x = new d<string>(str);
+                return Json(x);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        private static bool IsId(string value)
+        {
+            long number;
+            return long.TryParse(value, out number);
+        }
+
+        private static bool IsAmount(string value)
+        {
+            decimal amount;
+            return decimal.TryParse(value.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out amount);
+        }
+
+    }
+}

@@ -1,0 +1,41 @@
+using Belribex.WebNet.Servis.Models.Auth;
+using Belribex.WebTools.Classes;
+using System;
+using System.Collections.Generic;
+using System.Web;
+using System.Web.Mvc;
+
+namespace Belribex.WebNet.Servis.Controllers
+{
+    public class UserOpController : Controller
+    {
+        // GET: UserOp
+        public ActionResult Index()
+        {
+            string Sil = Request.QueryString["Sil"];
+            if (!string.IsNullOrEmpty(Sil))
+            {
+                int ID = Convert.ToInt32(Sil);
+                if (ID>0)
+                {
+                    try
+                    {
+                        SQL.ExecuteScalar($"delete dbo.AUTH_USERS where USERID={ID}", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
+                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Basarili, $"Kayıt başarıyla Silinmiştir.");
+                    }
+                    catch (Exception exc)
+                    {
+                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Hata, $"Kayıt Silinirken Hata Oluştu Detay=>{exc}");
+                    }
+                }
+            }
+            List<AUTH_USERS> lst = SQL.GetDataTable("SELECT * FROM dbo.AUTH_USERS", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword).DataTableToList<AUTH_USERS>();
+            return View(lst);
+        }
+
+        public ActionResult Create()
+        {
+            return View();
+        }
+    }
+}

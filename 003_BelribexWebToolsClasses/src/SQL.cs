@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Data.SqlClient;
+using System.Reflection;
+using static Belribex.WebTools.Classes.dbStruct;
+
+namespace Belribex.WebTools.Classes
+{
+    public static class SQL
+    {
+        private const string UserIdDefault = "sa";
+        private const string InitialCatalogDefault = "IMZANETSERVIS";
+        private const string DataSourcedefault = @"203.0.113.10,1433\IMZAMSSQL";
+        private const string PasswordDefault = "YOUR_PASSWORD";
+
+        public static string ExecuteScalar(string pSql = "",
+            string DataSource = DataSourcedefault,
+            string InitialCatalog = InitialCatalogDefault,
+            string UserId = UserIdDefault,
+            string Password = PasswordDefault)
+        {
+            try
+            {
+                SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
+                                               DataSource,
+                                               InitialCatalog,
+                                               UserId,
+                                               Password));
+                conn.Open();
+                string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteScalar());
+                conn.Close();
+                return vReturn;
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        public static string ExecuteNonQuery(string pSql = "",
+            string DataSource = DataSourcedefault,
+            string InitialCatalog = InitialCatalogDefault,
+            string UserId = UserIdDefault,
+            string Password = PasswordDefault)
+        {
+            try
+            {
+                SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
+                                               DataSource,
+                                               InitialCatalog,
+                                               UserId,
+                                               Password));
+                conn.Open();
+                string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteNonQuery());
+                conn.Close();
+                return vReturn;
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        public static DataTable GetDataTable(string pSql = "",
+            string DataSource = DataSourcedefault,
+            string InitialCatalog = InitialCatalogDefault,
+            string UserId = UserIdDefault,
+            string Password = PasswordDefault)
+        {
+            try
+            {
+                using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
+                                               DataSource,
+                                               InitialCatalog,
+                                               UserId,
+                                               Password)))
+                {
+                    using (SqlCommand Command = new SqlCommand(pSql, conn))
+                    {
+                        conn.Open();
+                        DataTable dt = new DataTable();
+                        dt.Load(Command.ExecuteReader());
+                        conn.Close();
+                        return dt;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return new DataTable();
+            }
+        }
+
+        [Description("Tablo adı ve parametre dizesi vererek insert işleminin yapılmasını sağlar.")]
+        public static object ExecuteTableInsert(string pTableName, StDbParamList pParams, bool pInsertBaseInfo = true, bool pShowError = true, string pErrorMessage = "")
+        {
+            if (pInsertBaseInfo)
+            {
+                pParams.Add("INSERT_DATE", "getdate()", true);
+                pParams.Add("COMPANYID", 1);
+                pParams.Add("STATE", 1);
+            }
+
+            try
+            {
+                string vReturn;
+
+                string vColums = "";
+                string vValues = "";
+
+                for (int i = 0; i < pParams.Count; i++)
+                {
+                    if (!pParams.ParamList[i].DateType)
+                    {
+                        vColums = vColums + pParams.ParamList[i].ParamName + ",";
+                        vValues = vValues + "'" + pParams.ParamList[i].ParamValue.Replace("'", "''") + "',";
+                    }
+                    else
+                    {
+                        if (pParams.ParamList[i].ParamValue.IndexOf("getdate()", StringComparison.Ordinal) > -1)
+                        {
+                            vColums = vColums + pParams.ParamList[i].ParamName + ",";
+                            vValues = vValues + "convert(datetime," + pParams.ParamList[i].ParamValue.Replace("'", "''") + ") ,";
+                        }
+                        else
+                        {
+                            vColums = vColums + pParams.ParamList[i].ParamName + ",";
+                            vValues = vValues + "convert(datetime,'" + pParams.ParamList[i].ParamValue.Replace("'", "''") + "') ,";
+
+                        }
+                    }
+                }
+
+                vColums = vColums.Remove(vColums.Length - 1, 1);
+                vValues = vValues.Remove(vValues.Length - 1, 1);
+
+                vReturn = ExecuteNonQuery(("SET DATEFORMAT DMY INSERT INTO " + pTableName + "(" + vColums + ")" + " VALUES (" + vValues + ")").Replace("'GETDATE()'", "GETDATE()"),
+                                              DataSourcedefault,
+                                              InitialCatalogDefault,
+                                              UserIdDefault,
+                                              PasswordDefault);
+
+                return vReturn;
+            }
+            catch (Exception err)
+            {
+                string vMessage = "ExecuteSql \n" +
+                                  MethodBase.GetCurrentMethod().Name + "\n"
+                                + err.Message
+                                + err.StackTrace;
+
+                return -1;
+            }
+        }
+
+        public static object ExecuteTableUpdate(string pTableName, StDbParamList pParams, string pWhere, bool pInsertBaseInfo = true, bool pSlient = false)
+        {
+            try
+            {
+                string vParamList = "";
+
+                for (int i = 0; i < pParams.Count; i++)
+                {
+                    vParamList = vParamList + pParams.ParamList[i].ParamName + "='" + (pParams.ParamList[i].ParamValue ?? "").Replace("'", "''") + "',";
+                }
+
+                vParamList = vParamList.Remove(vParamList.Length - 1, 1);
+
+                string vSql = "set dateformat dmy UPDATE  " + pTableName + " SET " + vParamList + " WHERE " + (pWhere.Length > 0 ? pWhere : " 1=1 ");
+
+                string vReturn = ExecuteNonQuery(vSql.Replace("'SYSDATE'", "SYSDATE"),
+                                                    DataSourcedefault,
+                                                    InitialCatalogDefault,
+                                                    UserIdDefault,
+                                                    PasswordDefault);
+
+                return vReturn;
+            }
+            catch (Exception err)
+            {
+                string vMessage = "ExecuteSql \n" +
+                                  MethodBase.GetCurrentMethod().Name + "\n"
+                                + err.Message
+                                + err.StackTrace;
+
+                return -1;
+            }
+        }
+    }
+}
