@@ -194,7 +194,7 @@ namespace Belribex.Web.Utils
                 }
                 int denk2 = 10;
                 ara = ara + ilk9[(sayilar[bb] % denk2)];
-                cevap = ara + sayibirimi[sayilar.Length - 1 - bb] + cevap;
+                cevap = ara + (sayilar[bb] != 0 ? sayibirimi[sayilar.Length - 1 - bb] : "") + cevap;
             }
             if (cevap.Length >= 6)
             {

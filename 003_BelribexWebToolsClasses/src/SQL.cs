@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
@@ -10,10 +11,15 @@ namespace Belribex.WebTools.Classes
 {
     public static class SQL
     {
-        private const string UserIdDefault = "sa";
-        private const string InitialCatalogDefault = "IMZANETSERVIS";
-        private const string DataSourcedefault = @"203.0.113.10,1433\IMZAMSSQL";
-        private const string PasswordDefault = "YOUR_PASSWORD";
+        private const string UserIdDefault = null;
+        private const string InitialCatalogDefault = null;
+        private const string DataSourcedefault = null;
+        private const string PasswordDefault = null;
+
+        public static string DatabaseIp { get { return ConfigurationManager.AppSettings["DatabaseIp"]; } }
+        public static string DatabaseName { get { return ConfigurationManager.AppSettings["DatabaseName"]; } }
+        public static string DatabaseUserName { get { return ConfigurationManager.AppSettings["DatabaseUserName"]; } }
+        public static string DatabasePassword { get { return ConfigurationManager.AppSettings["DatabasePassword"]; } }
 
         public static string ExecuteScalar(string pSql = "",
             string DataSource = DataSourcedefault,
@@ -24,10 +30,10 @@ namespace Belribex.WebTools.Classes
             try
             {
                 SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
-                                               DataSource,
-                                               InitialCatalog,
-                                               UserId,
-                                               Password));
+                                               DataSource ?? DatabaseIp,
+                                               InitialCatalog ?? DatabaseName,
+                                               UserId ?? DatabaseUserName,
+                                               Password ?? DatabasePassword));
                 conn.Open();
                 string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteScalar());
                 conn.Close();
@@ -48,10 +54,10 @@ namespace Belribex.WebTools.Classes
             try
             {
                 SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
-                                               DataSource,
-                                               InitialCatalog,
-                                               UserId,
-                                               Password));
+                                               DataSource ?? DatabaseIp,
+                                               InitialCatalog ?? DatabaseName,
+                                               UserId ?? DatabaseUserName,
+                                               Password ?? DatabasePassword));
                 conn.Open();
                 string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteNonQuery());
                 conn.Close();
@@ -72,10 +78,10 @@ namespace Belribex.WebTools.Classes
             try
             {
                 using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
-                                               DataSource,
-                                               InitialCatalog,
-                                               UserId,
-                                               Password)))
+                                               DataSource ?? DatabaseIp,
+                                               InitialCatalog ?? DatabaseName,
+                                               UserId ?? DatabaseUserName,
+                                               Password ?? DatabasePassword)))
                 {
                     using (SqlCommand Command = new SqlCommand(pSql, conn))
                     {

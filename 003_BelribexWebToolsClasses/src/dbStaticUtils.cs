@@ -17,7 +17,7 @@ namespace Belribex.WebTools.Classes
                                                 SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]"))));
 
                 //Eğer Sequence yoksa, önce sequence i oluştur.
-                if (vSeqValue == "-1")
+                if (vSeqValue == "")
                 {
                     string vTableAndColunName = pSqeName.Replace("SQE_", "");
                     string[] vTableAndColunNameAr = vTableAndColunName.Split('_');
@@ -28,6 +28,7 @@ namespace Belribex.WebTools.Classes
                         Utility.Nvl(SQL.ExecuteScalar(string.Format("select max([{0}])+1 from [{1}] ", vColunName.Replace("]", "]]"), vTableName.Replace("]", "]]"))), "1");
 
                     dbStaticUtils.CreateSequence(pSqeName, vNextValue, true);
+                    vSeqValue = Convert.ToString(SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]"))));
                 }
 
                 return vSeqValue;

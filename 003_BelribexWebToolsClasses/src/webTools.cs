@@ -15,7 +15,7 @@ namespace Belribex.WebTools.Classes
 
             string vSaveFileName = Convert.ToString(string.Format("{0}{1}", vRandom.Next(), vExtension));
 
-            return "";
+            return vSaveFileName;
         }
     }
 

@@ -135,6 +135,8 @@ namespace Belribex.WebNet.Servis.Classes
                     StoreKey = SQL.ExecuteScalar("select DEV_VALUE from APP_PARAMETERS  where DEV_NAME = 'StoreKey'", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
                     IsYeriKullaniciAdi = SQL.ExecuteScalar("select DEV_VALUE from APP_PARAMETERS  where DEV_NAME = 'IsYeriKullaniciAdi'", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
                     IsYeriSifre = SQL.ExecuteScalar("select DEV_VALUE from APP_PARAMETERS  where DEV_NAME = 'IsYeriSifre'", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
+                    PostAdres = SQL.ExecuteScalar("select DEV_VALUE from APP_PARAMETERS  where DEV_NAME = 'PostAdres'", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
+                    PostAdresiOnay = SQL.ExecuteScalar("select DEV_VALUE from APP_PARAMETERS  where DEV_NAME = 'PostAdresiOnay'", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
                     okUrl = $"{webAdresi}/TahsilatModulu/TahsilatSonucu?sonuc=success&banka=" + new KartIsimleri().IsBankasi;
                     failUrl = $"{webAdresi}/TahsilatModulu/TahsilatSonucu?sonuc=fail&banka=" + new KartIsimleri().IsBankasi;
                 }

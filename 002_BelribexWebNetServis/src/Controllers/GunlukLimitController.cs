@@ -1,6 +1,6 @@
 using Belribex.WebNet.Servis.Repository;
 using Belribex.WebTools.Classes;
-using Belribex.WebTools.Classes.dbStruct;
+using static Belribex.WebTools.Classes.dbStruct;
 using System;
 using System.Globalization;
 using System.Web;
@@ -10,10 +10,10 @@ namespace Belribex.WebNet.Servis.Controllers
 {
     public class GunlukLimitController : Controller
     {
-        private const string ServerName = "203.0.113.10,1433\\MAINSQL";
-        private const string DataBase = "IMZANETSERVIS";
-        private const string DbUser = "sa";
-        private const string DbUserPw = "<db-password>";
+        private static readonly string ServerName = SQL.DatabaseIp;
+        private static readonly string DataBase = SQL.DatabaseName;
+        private static readonly string DbUser = SQL.DatabaseUserName;
+        private static readonly string DbUserPw = SQL.DatabasePassword;
 
         public ActionResult Create()
         {
@@ -40,7 +40,7 @@ namespace Belribex.WebNet.Servis.Controllers
                         StDbParamList stParam = new StDbParamList();
                         stParam.Add("ID", dbStaticUtils.GetSequenceValue("SQE_DEF_OGRENCI_HARCAMALIMIT_ID"));
                         stParam.Add("PERSONELID", ogrenciId);
-                        stParam.Add("GUNLUKLIMIT", gunlukLimit);
+                        stParam.Add("GUNLUKLIMIT", gunlukLimit.Replace(",", "."));
                         stParam.Add("KATEGORIGRUPID", kategoriId);
                         stParam.Add("ACIKLAMA", "Velisi Tarafından Web Portalından Limit Belirlenmiştir.");
                         SQL.ExecuteTableInsert("DEF_OGRENCI_HARCAMALIMIT", stParam, true, true, "");

@@ -1,8 +1,6 @@
-using Belribex.WebNet.Servis.GenelAyar;
 using Belribex.WebNet.Servis.Models;
 using Belribex.WebNet.Servis.Repository;
 using Belribex.WebTools.Classes;
-using Belribex.WebTools.DB;
 using System;
 using System.Data.SqlClient;
 using System.Linq;
@@ -23,10 +21,10 @@ namespace Belribex.WebNet.Servis.Controllers
                         @"SELECT ID,dbo.fncGetADI_DEF_MUHASEBE_HIZMETURUN(URUNHIZMETID) MALZEME,MIKTAR,
                             FIYAT,BORC,INSERT_DATE,dbo.FNCGETKULLANICIADISOYADI(INSERT_USERID) SATISIYAPAN FROM dbo.MUHASEBE_FATURADETAY 
                             WHERE CARIID = -3612 AND FORMTURUID = 9",
-                                                        SQL.DataSource,
-                                                        SQL.Catalog,
-                                                        SQL.User,
-                                                        SQL.pasWord));
+                                                        SQL.DatabaseIp,
+                                                        SQL.DatabaseName,
+                                                        SQL.DatabaseUserName,
+                                                        SQL.DatabasePassword));
             ViewBag.HARCAMATOPLAM = 0;
             return View(model); ;
         }
@@ -51,10 +49,10 @@ namespace Belribex.WebNet.Servis.Controllers
                         @"SELECT ID,dbo.fncGetADI_DEF_MUHASEBE_HIZMETURUN(URUNHIZMETID) MALZEME,MIKTAR,
                             FIYAT,BORC,INSERT_DATE,dbo.FNCGETKULLANICIADISOYADI(INSERT_USERID) SATISIYAPAN FROM dbo.MUHASEBE_FATURADETAY 
                             WHERE CARIID = -3612 AND FORMTURUID = 9",
-                                                               SQL.DataSource,
-                                                               SQL.Catalog,
-                                                               SQL.User,
-                                                               SQL.pasWord));
+                                                               SQL.DatabaseIp,
+                                                               SQL.DatabaseName,
+                                                               SQL.DatabaseUserName,
+                                                               SQL.DatabasePassword));
                     ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(string.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", 0);
                     ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Hata, "Lütfen Harcamasını Sorgulayacağınız Öğrenciyi Seçiniz!");
                     return View(model);
@@ -67,10 +65,10 @@ namespace Belribex.WebNet.Servis.Controllers
             catch
             {
             }
-            ViewBag.HARCAMATOPLAM = SQL.ExecuteScalar(string.Format("SELECT SUM(ISNULL(BORC,0)) FROM dbo.MUHASEBE_FATURADETAY WHERE  FORMTURUID = 9 {0}", stringBuilder.ToString()), SQL.DataSource,
-                        SQL.Catalog,
-                        SQL.User,
-                        SQL.pasWord);
+            ViewBag.HARCAMATOPLAM = SQL.ExecuteScalar(string.Format("SELECT SUM(ISNULL(BORC,0)) FROM dbo.MUHASEBE_FATURADETAY WHERE  FORMTURUID = 9 {0}", stringBuilder.ToString()), SQL.DatabaseIp,
+                        SQL.DatabaseName,
+                        SQL.DatabaseUserName,
+                        SQL.DatabasePassword);
             var datass = string.Format(@"SELECT ID,dbo.fncGetADI_DEF_MUHASEBE_HIZMETURUN(URUNHIZMETID) MALZEME,MIKTAR,
                             FIYAT,BORC,INSERT_DATE,dbo.FNCGETKULLANICIADISOYADI(INSERT_USERID) SATISIYAPAN FROM dbo.MUHASEBE_FATURADETAY 
                             WHERE  FORMTURUID = 9 {0}", stringBuilder.ToString());
@@ -78,10 +76,10 @@ namespace Belribex.WebNet.Servis.Controllers
             ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(string.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", ViewBag.OGRENCIID);
             return View(Helper.DataTableToList<Harcamalar>(SQL.GetDataTable(
                         datass,
-                        SQL.DataSource,
-                        SQL.Catalog,
-                        SQL.User,
-                        SQL.pasWord)));
+                        SQL.DatabaseIp,
+                        SQL.DatabaseName,
+                        SQL.DatabaseUserName,
+                        SQL.DatabasePassword)));
         }
     }
 }

@@ -43,13 +43,13 @@ namespace Belribex.WebNet.Servis.Controllers
                     string _strSql = String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = {0}) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ISNULL(ISMALZEME,0) =1  {1}", FncSayiKontrol(vOgrId), _strFiltre);
                     ModelState.Clear();
                     ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", vOgrId);
-                    return View(Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(_strSql, "203.0.113.10,1433\\IMZAMSSQL", "IMZANETSERVIS", "sa", "<db-password>")));
+                    return View(Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(_strSql, SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword)));
                 }
             }
             else
             {
                 ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", 0);
-                List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -1) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), "203.0.113.10,1433\\IMZAMSSQL", "IMZANETSERVIS", "sa", "<db-password>"));
+                List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -1) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
                 ViewBag.HARCAMATOPLAM = 0;
                 return View(_dataList);
             }
@@ -68,15 +68,15 @@ namespace Belribex.WebNet.Servis.Controllers
             {
                 if (pUrunSil)
                 {
-                    ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Info, "Satışı Yasak Ürünü Başarıyla Kaldırdınız...");
-                    SQL.ExecuteNonQuery(String.Format("DELETE FROM DEF_ENGELLENECEK_HIZMETURUN WHERE URUNID = {0} AND PERSONELID = {1}", pUrunId,pOgrenciId), "203.0.113.10,1433\\IMZAMSSQL", "IMZANETSERVIS", "sa", "<db-password>");
+                    ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Bilgi, "Satışı Yasak Ürünü Başarıyla Kaldırdınız...");
+                    SQL.ExecuteNonQuery(String.Format("DELETE FROM DEF_ENGELLENECEK_HIZMETURUN WHERE URUNID = {0} AND PERSONELID = {1}", pUrunId,pOgrenciId), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
                    
                     return;
                 }
                     
                 else
                 {
-                    var _dtKontrol = SQL.GetDataTable(String.Format("SELECT * FROM DEF_ENGELLENECEK_HIZMETURUN WHERE URUNID = {0} AND PERSONELID = {1}", pUrunId, pOgrenciId), "203.0.113.10,1433\\IMZAMSSQL", "IMZANETSERVIS", "sa", "<db-password>");
+                    var _dtKontrol = SQL.GetDataTable(String.Format("SELECT * FROM DEF_ENGELLENECEK_HIZMETURUN WHERE URUNID = {0} AND PERSONELID = {1}", pUrunId, pOgrenciId), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
                     if(_dtKontrol.Rows.Count == 0)
                     {
                          var _params = new dbStruct.StDbParamList(); 
@@ -85,11 +85,11 @@ namespace Belribex.WebNet.Servis.Controllers
                          _params.Add("PERSONELID", pOgrenciId);
                          _params.Add("ACIKLAMA", String.Format("{0} Numaralı Öğrenci Velisi Tarafından Eklendi.",Session["USERID"].ToString()));
                          SQL.ExecuteTableInsert("DEF_ENGELLENECEK_HIZMETURUN", _params,true,true,"");
-                         ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Info, "Satışı Yasak Ürünü Başarıyla Eklediniz...");
+                         ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Bilgi, "Satışı Yasak Ürünü Başarıyla Eklediniz...");
                     }
                     if(_dtKontrol.Rows.Count > 0)
                     {
-                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Warning, "Bu Ürün Daha Önce Satışı Engellenecek Listesine Eklenmiş...");
+                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Uyari, "Bu Ürün Daha Önce Satışı Engellenecek Listesine Eklenmiş...");
                     }
 
                 }
@@ -108,8 +108,8 @@ namespace Belribex.WebNet.Servis.Controllers
                 if (String.IsNullOrEmpty(Convert.ToString(ViewBag.OGRENCIID)))
                 {
                     ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", 0);
-                    List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -99) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), "203.0.113.10,1433\\IMZAMSSQL", "IMZANETSERVIS", "sa", "<db-password>"));
-                    ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Warning, "Lütfen Yasaklı Ürün Durumunu Sorgulayacağınız Öğrenciyi Seçiniz!");
+                    List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -99) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
+                    ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Uyari, "Lütfen Yasaklı Ürün Durumunu Sorgulayacağınız Öğrenciyi Seçiniz!");
                     return View(_dataList);
                 }
 
@@ -123,7 +123,7 @@ namespace Belribex.WebNet.Servis.Controllers
                 string vSqlStr = String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = {0}) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ISNULL(ISMALZEME,0) = 1 {1}", FncSayiKontrol((string)ViewBag.OGRENCIID), vFiltre);
                 ModelState.Clear();
                 ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", ViewBag.OGRENCIID);
-                return View(Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(vSqlStr, "203.0.113.10,1433\\IMZAMSSQL", "IMZANETSERVIS", "sa", "<db-password>")));
+                return View(Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(vSqlStr, SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword)));
             }
             catch (Exception ex)
             {

@@ -15,9 +15,7 @@ using System.Data.Common;
 using System.Text;
 using Belribex.WebNet.Servis.Repository;
 using Belribex.WebTools.Classes;
-using Belribex.WebTools.Utilities.Interfaces;
-using Belribex.WebTools.Utilities.Implementations;
-using Belribex.WebTools.Classes.dbStruct;
+using static Belribex.WebTools.Classes.dbStruct;
 
 namespace Belribex.WebNet.Servis.Controllers
 {
@@ -76,7 +74,7 @@ namespace Belribex.WebNet.Servis.Controllers
         private void TahsilatIsle(string pCariId, string pBankaAdi, string pTutar)
         {
             string _sqlCari = string.Format("select * from PERSONEL_TANIM where ID = {0}", SqlSayi(pCariId));
-            DataTable _dtCari = SQL.GetDataTable(_sqlCari, "203.0.113.10,1433\\SQLSUNUCU", "TAHSILATDB", "sa", "<DB_PASSWORD>");
+            DataTable _dtCari = SQL.GetDataTable(_sqlCari, SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
             if (_dtCari.Rows.Count == 1)
             {
                 int _paramBorcAlacak = MuhasebeEnums.BorcAlacakTuru.Tahsilat;
@@ -120,7 +118,7 @@ namespace Belribex.WebNet.Servis.Controllers
         //-------------------------------------------------------------------------
         public void reLoginVeli(string pOgrenciId)
         {
-            DataTable _dtVelLogin = SQL.GetDataTable(string.Format("SELECT ID,USERNAME,NAME,SURNAME FROM dbo.DEF_VELIKULLANICI WHERE ID = {0}", SqlSayi(SQL.ExecuteScalar(string.Format("SELECT VELIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE OGRENCIID = {0}", SqlSayi(pOgrenciId)), "203.0.113.10,1433\\SQLSUNUCU", "TAHSILATDB", "sa", "<DB_PASSWORD>"))), "203.0.113.10,1433\\SQLSUNUCU", "TAHSILATDB", "sa", "<DB_PASSWORD>");
+            DataTable _dtVelLogin = SQL.GetDataTable(string.Format("SELECT ID,USERNAME,NAME,SURNAME FROM dbo.DEF_VELIKULLANICI WHERE ID = {0}", SqlSayi(SQL.ExecuteScalar(string.Format("SELECT VELIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE OGRENCIID = {0}", SqlSayi(pOgrenciId)), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword))), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
             if (_dtVelLogin.Rows.Count == 1)
             {
                 Session["USERID"] = _dtVelLogin.Rows[0]["ID"];
@@ -143,7 +141,7 @@ namespace Belribex.WebNet.Servis.Controllers
             }
 
             string _orderId = Utility.Nvl(dbStaticUtils.GetSequenceValue("SQE_MUHASEBE_FATURA_ID"), "");            
-            string _cariAdi = Utility.Nvl(SQL.ExecuteScalar(string.Format("SELECT ADI + ' ' + SOYADI FROM dbo.PERSONEL_TANIM WHERE ID = {0}", SqlSayi(_cariId)), "203.0.113.10,1433\\SQLSUNUCU", "TAHSILATDB", "sa", "<DB_PASSWORD>"),"");
+            string _cariAdi = Utility.Nvl(SQL.ExecuteScalar(string.Format("SELECT ADI + ' ' + SOYADI FROM dbo.PERSONEL_TANIM WHERE ID = {0}", SqlSayi(_cariId)), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword),"");
             string _veliAdi = Utility.Nvl(Session["USERNAME"], "");
             string _ahash = "";
             if (string.IsNullOrEmpty(_ahash))

@@ -21,7 +21,7 @@ namespace Belribex.WebNet.Servis.Controllers
                     try
                     {
                         SQL.ExecuteScalar($"delete dbo.AUTH_USERS where USERID={ID}", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
-                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Basarili, $"Kayıt başarıyla Silinmiştir.");
+                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Tamam, $"Kayıt başarıyla Silinmiştir.");
                     }
                     catch (Exception exc)
                     {

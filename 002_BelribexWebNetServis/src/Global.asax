@@ -1,0 +1,1 @@
+<%@ Application Inherits="Belribex.WebNet.Servis.MvcApplication" Language="C#" %>
