@@ -17,6 +17,7 @@ import sys
 
 import psycopg2
 
+INTEGERS = {20: (8, "<q"), 21: (2, "<h"), 23: (4, "<i")}
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])
 TYPES = [(r"\bNVARCHAR\s*\(\s*MAX\s*\)", "TEXT"), (r"\bN?VARCHAR\b", "VARCHAR"),
          (r"\bDATETIME\b", "TIMESTAMP"), (r"\bBIT\b", "SMALLINT"),
@@ -79,9 +80,8 @@ def token_done(status=0, count=0, cmd=0xC1):
 
 def column(oid, values):
     """(TYPE_INFO, value encoder) for a PostgreSQL type."""
-    if oid in (20, 21, 23):
-        size = {20: 8, 21: 2, 23: 4}[oid]
-        fmt = {8: "<q", 2: "<h", 4: "<i"}[size]
+    if oid in INTEGERS:
+        size, fmt = INTEGERS[oid]
         return bytes([0x26, size]), lambda v: bytes([size]) + struct.pack(fmt, v)
     if oid == 16:
         return bytes([0x68, 1]), lambda v: bytes([1, int(v)])

@@ -28,7 +28,7 @@ namespace Belribex.Tests
         {
             Assert.Equal("1", SQL.ExecuteNonQuery("UPDATE dbo.DEF_MUHASEBE_HIZMETURUN SET ADI = N'Çay' WHERE ID = 9002"));
             Assert.Equal("Çay", SQL.ExecuteScalar("SELECT ADI FROM dbo.DEF_MUHASEBE_HIZMETURUN WHERE ID = 9002"));
-            Assert.Equal("Simit 12,50", SQL.ExecuteScalar("SELECT ADI + ' ' + CONVERT(NVARCHAR(20), SATISFIYATI) FROM dbo.DEF_MUHASEBE_HIZMETURUN WHERE ID = 9001").Replace(".", ","));
+            Assert.Equal("Simit 12.50", SQL.ExecuteScalar("SELECT ADI + ' ' + CONVERT(NVARCHAR(20), SATISFIYATI) FROM dbo.DEF_MUHASEBE_HIZMETURUN WHERE ID = 9001"));
         }
 
         [Fact]
