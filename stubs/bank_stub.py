@@ -33,8 +33,8 @@ class Bank(BaseHTTPRequestHandler):
     cards = {}
 
     def do_POST(self):
-        raw = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode("latin-1")
         encoding = "iso-8859-9" if self.path == "/fim/api" else "utf-8"
+        raw = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode(encoding)
         form = {k: v[0] for k, v in parse_qs(raw, keep_blank_values=True, encoding=encoding).items()}
         if self.path == "/fim/est3dgate":
             self.gate(form)

@@ -20,7 +20,7 @@ namespace Belribex.Tests
             Assert.Contains($"<option value=\"{pOgrenciId}\">", pSite.Get("/TahsilatModulu/Create"));
             string odeme = pSite.Get($"/TahsilatModulu/Odeme?OGRENCIID={pOgrenciId}&Tutar=75,50");
             var kart = Site.FormAlanlari(odeme);
-            kart["name"] = "Veli Test";
+            kart["name"] = "Ayşe Yılmaz";
             kart["pan"] = "4111 1111 1111 1111";
             kart["Ecom_Payment_Card_ExpDate_Month"] = "12";
             kart["Ecom_Payment_Card_ExpDate_Year"] = "30";
