@@ -4,7 +4,8 @@ run=${BELRIBEX_RUN:-/tmp/belribex-run}
 for name in "$@" bank tds; do
     if [ -f "$run/$name.pid" ]; then
         pid=$(cat "$run/$name.pid")
-        kill "$pid" 2>/dev/null && while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
+        # An ended process that nothing reaps stays a zombie: it counts as gone.
+        kill "$pid" 2>/dev/null && while kill -0 "$pid" 2>/dev/null && ! grep -qs zombie "/proc/$pid/status"; do sleep 0.1; done
         rm -f "$run/$name.pid"
     fi
 done

@@ -71,6 +71,7 @@ namespace Belribex.Web.Utils
             public void Clear()
             {
                 ParamList .Clear();
+                this.Count = this.ParamList.Count;
             }
         }
 

@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Net;
 using System.Text;
 using System.Net.Mail;
+using System.Configuration;
 
 namespace Belribex.Web.Utils
 {
@@ -21,7 +22,7 @@ namespace Belribex.Web.Utils
             {
                 if (string.IsNullOrEmpty(pCrypteText))
                     return string.Empty;
-                byte[] bytes = Encoding.ASCII.GetBytes(pCrypteText);
+                byte[] bytes = Encoding.UTF8.GetBytes(pCrypteText);
                 var tripleDESCryptoServiceProvider = new
                    TripleDESCryptoServiceProvider();
                 var cryptoServiceProvider = new MD5CryptoServiceProvider();
@@ -47,7 +48,7 @@ namespace Belribex.Web.Utils
                    cryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(cryptoKey));
                 tripleDESCryptoServiceProvider.IV = IV;
                 string str =
-                   Encoding.ASCII.GetString(tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
+                   Encoding.UTF8.GetString(tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
                 return str;
             }
         }
@@ -104,30 +105,32 @@ namespace Belribex.Web.Utils
 
         public static double RoundTL(double pDeger, int pVirguldenSonrakiBasamakSayisi = 2)
         {
-            return Math.Round(pDeger, pVirguldenSonrakiBasamakSayisi);
+            return Math.Round(pDeger, pVirguldenSonrakiBasamakSayisi, MidpointRounding.AwayFromZero);
         }
 
         public static bool SendMail(string pAlici, string pKonu, string pMesaj, string pGorunenIsim)
         {
             try
             {
-                var mailMesaji = new MailMessage();
-                var kullanici = new NetworkCredential("noreply@mailhost.example", "SMTP_PASSWORD_PLACEHOLDER");
+                using (var mailMesaji = new MailMessage())
+                {
+                    var kullanici = new NetworkCredential("noreply@mailhost.example", ConfigurationManager.AppSettings["MailPassword"]);
 
-                mailMesaji.To.Add(pAlici);
-                mailMesaji.Subject = pKonu;
-                mailMesaji.From = new MailAddress("noreply@mailhost.example", pGorunenIsim);
-                mailMesaji.IsBodyHtml = true;
-                mailMesaji.Body = pMesaj;
+                    mailMesaji.To.Add(pAlici);
+                    mailMesaji.Subject = pKonu;
+                    mailMesaji.From = new MailAddress("noreply@mailhost.example", pGorunenIsim);
+                    mailMesaji.IsBodyHtml = true;
+                    mailMesaji.Body = pMesaj;
 
-                SmtpClient smtpClient = new SmtpClient("mail.mailhost.example")
-                                            {
-                                                Port = 587,
-                                                UseDefaultCredentials = false,
-                                                EnableSsl = false,
-                                                Credentials = kullanici
-                                            };
-                smtpClient.Send(mailMesaji);
+                    using (SmtpClient smtpClient = new SmtpClient("mail.mailhost.example")
+                                                {
+                                                    Port = 587,
+                                                    UseDefaultCredentials = false,
+                                                    EnableSsl = true,
+                                                    Credentials = kullanici
+                                                })
+                        smtpClient.Send(mailMesaji);
+                }
             }
             catch
             {
@@ -194,6 +197,8 @@ namespace Belribex.Web.Utils
                 }
                 int denk2 = 10;
                 ara = ara + ilk9[(sayilar[bb] % denk2)];
+                if (sayilar[bb] == 1 && sayilar.Length - 1 - bb == 1)
+                    ara = "";
                 cevap = ara + (sayilar[bb] != 0 ? sayibirimi[sayilar.Length - 1 - bb] : "") + cevap;
             }
             if (cevap.Length >= 6)
@@ -251,11 +256,9 @@ namespace Belribex.Web.Utils
         {
             try
             {
-                using (var ms = new MemoryStream(byteArrayIn))
-                {
-                    Image returnImage = Image.FromStream(ms);
-                    return returnImage;
-                }
+                // The image reads its stream for as long as it lives, so the stream stays open with it.
+                Image returnImage = Image.FromStream(new MemoryStream(byteArrayIn));
+                return returnImage;
             }
             catch
             {

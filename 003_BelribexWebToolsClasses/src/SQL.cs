@@ -29,15 +29,17 @@ namespace Belribex.WebTools.Classes
         {
             try
             {
-                SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
+                using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
                                                DataSource ?? DatabaseIp,
                                                InitialCatalog ?? DatabaseName,
                                                UserId ?? DatabaseUserName,
-                                               Password ?? DatabasePassword));
-                conn.Open();
-                string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteScalar());
-                conn.Close();
-                return vReturn;
+                                               Password ?? DatabasePassword)))
+                {
+                    conn.Open();
+                    string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteScalar());
+                    conn.Close();
+                    return vReturn;
+                }
             }
             catch (Exception)
             {
@@ -53,15 +55,17 @@ namespace Belribex.WebTools.Classes
         {
             try
             {
-                SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
+                using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
                                                DataSource ?? DatabaseIp,
                                                InitialCatalog ?? DatabaseName,
                                                UserId ?? DatabaseUserName,
-                                               Password ?? DatabasePassword));
-                conn.Open();
-                string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteNonQuery());
-                conn.Close();
-                return vReturn;
+                                               Password ?? DatabasePassword)))
+                {
+                    conn.Open();
+                    string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteNonQuery());
+                    conn.Close();
+                    return vReturn;
+                }
             }
             catch (Exception)
             {
@@ -157,6 +161,8 @@ namespace Belribex.WebTools.Classes
                                 + err.Message
                                 + err.StackTrace;
 
+                if (pShowError)
+                    return vMessage;
                 return -1;
             }
         }

@@ -90,10 +90,8 @@ namespace Belribex.WebTools.Classes
         {
             try
             {
-                using (MemoryStream ms = new MemoryStream(byteArrayIn))
-                {
-                    return Image.FromStream(ms);
-                }
+                // The image reads its stream for as long as it lives, so the stream stays open with it.
+                return Image.FromStream(new MemoryStream(byteArrayIn));
             }
             catch
             {

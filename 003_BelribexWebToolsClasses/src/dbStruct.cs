@@ -43,6 +43,7 @@ namespace Belribex.WebTools.Classes
             public void Clear()
             {
                 ParamList.Clear();
+                Count = ParamList.Count;
             }
 
             public IEnumerator GetEnumerator()

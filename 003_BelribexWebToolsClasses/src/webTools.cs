@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Web;
 
 namespace Belribex.WebTools.Classes
 {
@@ -37,8 +38,8 @@ namespace Belribex.WebTools.Classes
 
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                vBuilder.Append(string.Format("['{0}', {1}],", dt.Rows[i][string.Format("{0}", pAdiKolon)],
-                                                        dt.Rows[i][string.Format("{0}", pDegerKolon.Replace(",", "."))]));
+                vBuilder.Append(string.Format("['{0}', {1}],", HttpUtility.JavaScriptStringEncode(Convert.ToString(dt.Rows[i][string.Format("{0}", pAdiKolon)])),
+                                                        Convert.ToString(dt.Rows[i][string.Format("{0}", pDegerKolon)]).Replace(",", ".")));
             }
 
             vBuilder.Append("], type: '" + pChartTipi + "' }, bindto: " + pChartDivId + ",bar: {space: 0.25}");
@@ -60,8 +61,8 @@ namespace Belribex.WebTools.Classes
         {
             DataTable yillar = SQL.GetDataTable("SELECT DONEMYIL FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY DONEMYIL ASC");
 
-            DataTable borcgtable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(TOPLAMTUTAR)) SAYILAR FROM dbo.OIS_FATURALAR WHERE ISNULL(ISODENDI,0)=0 GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
-            DataTable odenengtable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(TOPLAMTUTAR)) SAYILAR FROM dbo.OIS_FATURALAR WHERE ISNULL(ISODENDI,0)=1 GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
+            DataTable borcgtable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(CASE WHEN ISNULL(ISODENDI,0)=0 THEN TOPLAMTUTAR ELSE 0 END)) SAYILAR FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
+            DataTable odenengtable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(CASE WHEN ISNULL(ISODENDI,0)=1 THEN TOPLAMTUTAR ELSE 0 END)) SAYILAR FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
 
             StringBuilder vBuilder = new StringBuilder();
 

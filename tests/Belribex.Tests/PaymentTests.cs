@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using Belribex.WebTools.Classes;
 using Xunit;
@@ -14,8 +15,8 @@ namespace Belribex.Tests
                 http.PostAsync("http://127.0.0.1:8081/test/approve", new StringContent(pOnay ? "1" : "0")).Result.EnsureSuccessStatusCode();
         }
 
-        /// <summary>Create, the card form of Odeme, the bank's 3D gate, and back to TahsilatSonucu; pBankadan may change what the bank posts back.</summary>
-        private static string Ode(Site pSite, string pOgrenciId, Action<Dictionary<string, string>> pBankadan = null)
+        /// <summary>Create, the card form of Odeme, the bank's 3D gate, and back to TahsilatSonucu; pBankadan may change what the bank posts back, pAdres where.</summary>
+        private static string Ode(Site pSite, string pOgrenciId, Action<Dictionary<string, string>> pBankadan = null, Func<string, string> pAdres = null)
         {
             Assert.Contains($"<option value=\"{pOgrenciId}\">", pSite.Get("/TahsilatModulu/Create"));
             string odeme = pSite.Get($"/TahsilatModulu/Odeme?OGRENCIID={pOgrenciId}&Tutar=75,50");
@@ -28,7 +29,7 @@ namespace Belribex.Tests
             string banka = pSite.Post(Site.FormAdresi(odeme), kart);
             var donus = Site.FormAlanlari(banka);
             pBankadan?.Invoke(donus);
-            return pSite.Post(Site.FormAdresi(banka), donus);
+            return pSite.Post((pAdres ?? (adres => adres))(Site.FormAdresi(banka)), donus);
         }
 
         private static object Kayit(string pOgrenciId)
@@ -51,7 +52,16 @@ namespace Belribex.Tests
                 Assert.Contains("Ödeyen Test adlı öğrencinin hesabına ödemeniz başarıyla yüklenmiştir.", sonuc);
                 Assert.Equal(151m, Kayit("505"));
 
-                site = new Site(506, "Reddedilen");
+                // The bank's hash covers the order, not the address it posts back to: a changed or missing CariId still pays into the order's student.
+                var reddedilen = new Site(506, "Reddedilen");
+                Assert.Contains("Ödeyen Test adlı öğrencinin", Ode(site, "505", pAdres: adres => adres.Replace("CariId=505", "CariId=506")));
+                Assert.Contains("Ödeyen Test adlı öğrencinin", Ode(site, "505", pAdres: adres => adres.Replace("&CariId=505", "")));
+                Assert.Equal(3L, Site.Deger("SELECT COUNT(*) FROM dbo.MUHASEBE_FATURA WHERE CARIID = 505"));
+                Assert.Null(Kayit("506"));
+                Assert.Contains("hata", site.Get("/TahsilatModulu/OdemeBasarili?MesajTipi=5&OGRENCIID="));
+                Assert.Equal(HttpStatusCode.OK, site.Cevap.StatusCode);
+
+                site = reddedilen;
                 sonuc = Ode(site, "506", alanlar => alanlar["HASH"] = "bozuk" + alanlar["HASH"]);
                 Assert.Contains("Güvenlik Uyarısı. Sayısal Teldatec Geçerli Değil", sonuc);
                 Assert.Null(Kayit("506"));

@@ -36,9 +36,12 @@ namespace Belribex.Tests
         }
 
         [Fact]
-        public void GunlukLimitRefusesEmptyOrWrongFields()
+        public void GunlukLimitRefusesEmptyOrWrongFieldsAndAnotherParentsStudent()
         {
             var site = new Site(507, "Eksik");
+            new Site(509, "Başkası", false);
+            Assert.Contains("Lütfen Tüm Alanları Doldurunuz.", site.Post("/GunlukLimit/Create", "OGRENCIID", "509", "KATEGORIGRUPID", "1", "GUNLUKLIMIT", "5"));
+            Assert.Null(Site.Deger(string.Format(Limit, 509)));
             Assert.Contains("Lütfen Tüm Alanları Doldurunuz.", site.Post("/GunlukLimit/Create", "OGRENCIID", "507", "KATEGORIGRUPID", "", "GUNLUKLIMIT", "5"));
             Assert.Contains("Lütfen Tüm Alanları Doldurunuz.", site.Post("/GunlukLimit/Create", "OGRENCIID", "507", "KATEGORIGRUPID", "1", "GUNLUKLIMIT", "beş"));
             Assert.Null(Site.Deger(string.Format(Limit, 507)));
@@ -52,6 +55,7 @@ namespace Belribex.Tests
             site.Post("/GunlukLimit/Create", "OGRENCIID", "508", "KATEGORIGRUPID", "1", "GUNLUKLIMIT", "30");
             Assert.Equal("{\"Data\":\"Bu kategorideki Günlük Harcama Limiti 30,00 TL\\u0027dir.\"}", site.Post("/GunlukLimit/GetLimit", "ID", "508", "KategoriID", "1"));
             Assert.Contains("Lütfen öğrenciyi ve Satış Kategorisini Seçiniz.", site.Post("/GunlukLimit/GetLimit", "ID", "", "KategoriID", "1"));
+            Assert.Contains("Lütfen öğrenciyi ve Satış Kategorisini Seçiniz.", new Site(510, "Başka").Post("/GunlukLimit/GetLimit", "ID", "508", "KategoriID", "1"));
         }
 
         [Fact]
@@ -103,6 +107,13 @@ namespace Belribex.Tests
             string kaldir = Regex.Match(sayfa, "<td>Tost</td>.*?href=\"([^\"]*)\"", RegexOptions.Singleline).Groups[1].Value;
             Assert.Contains("Satışı Yasak Ürünü Başarıyla Kaldırdınız...", site.Get(kaldir));
             Assert.Equal(0L, Site.Deger(Yasak));
+
+            // Another parent neither bars a product for this student nor sees the student's list.
+            var baska = new Site(511, "Başka");
+            baska.Get(yasakla);
+            Assert.Equal(0L, Site.Deger(Yasak));
+            Assert.Contains("Lütfen Yasaklı Ürün Durumunu Sorgulayacağınız Öğrenciyi Seçiniz!", baska.Post("/SatisiYasakUrunler/Index",
+                "__RequestVerificationToken", Site.Token(baska.Get("/SatisiYasakUrunler/Index")), "OGRENCIID", "503", "AKTIFDURUM", "on"));
         }
 
         [Fact]
@@ -111,6 +122,11 @@ namespace Belribex.Tests
             var site = new Site(504, "Kullanıcı", false);
             SQL.ExecuteNonQuery("DELETE FROM dbo.AUTH_USERS WHERE USERID = 504");
             SQL.ExecuteNonQuery("INSERT INTO dbo.AUTH_USERS (USERID, USERNAME, NAME, SURNAME, EMAIL) VALUES (504, 'kullanici504', 'Deniz', 'Kaya', 'deniz@example.com')");
+            Assert.DoesNotContain("kullanici504", site.Get("/UserOp/Index?Sil=504"));
+            Assert.Equal(HttpStatusCode.Forbidden, site.Cevap.StatusCode);
+            Assert.Equal(1L, Site.Deger("SELECT COUNT(*) FROM dbo.AUTH_USERS WHERE USERID = 504"));
+
+            site.Get("/TahsilatModulu/reLoginVeli?pOgrenciId=504");
             Assert.Contains("<td>504</td><td>kullanici504</td><td>Deniz</td><td>Kaya</td>", site.Get("/UserOp/Index"));
 
             string sayfa = site.Get("/UserOp/Index?Sil=504");

@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Globalization;
+using System.Threading;
 using Belribex.WebTools.Classes;
 using Xunit;
 
@@ -90,11 +92,23 @@ namespace Belribex.Tests
         {
             string grafik = GrafikRapor.Olustur("SELECT ADI, SATISFIYATI SAYILAR FROM dbo.DEF_MUHASEBE_HIZMETURUN WHERE ID = 9001", pChartDivId: "#pasta");
             Assert.Contains("columns: [['Simit', 12.50],], type: 'pie' }, bindto: #pasta", grafik);
+            // Under the site's Turkish culture: an apostrophe stays inside the label's string, and the value keeps its decimal point.
+            var kultur = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                grafik = GrafikRapor.Olustur("SELECT N'Kız''ın Simidi' ADI, SATISFIYATI SAYILAR FROM dbo.DEF_MUHASEBE_HIZMETURUN WHERE ID = 9001");
+                Assert.Contains("columns: [['Kız\\u0027ın Simidi', 12.50],], type", grafik);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = kultur;
+            }
 
-            SQL.ExecuteNonQuery("INSERT INTO dbo.OIS_FATURALAR (ID, DONEMYIL, TOPLAMTUTAR, ISODENDI) VALUES (9301, 2030, 100, 0), (9302, 2030, 40, 1), (9303, 2031, 70, NULL), (9304, 2031, 30, 1)");
+            SQL.ExecuteNonQuery("INSERT INTO dbo.OIS_FATURALAR (ID, DONEMYIL, TOPLAMTUTAR, ISODENDI) VALUES (9301, 2030, 100, 0), (9302, 2030, 40, 1), (9303, 2031, 70, NULL), (9304, 2031, 30, 1), (9305, 2032, 50, 1), (9306, 2033, 20, 0)");
             string alanlar = GrafikRapor.OlusturBirdenFazlaAlan(pChartTipi: "bar");
-            Assert.Contains("\"2030\",\"2031\"];", alanlar);
-            Assert.Contains("['Borç','100','70'],['Ödenen','40','30']], type: 'bar'", alanlar);
+            Assert.Contains("\"2030\",\"2031\",\"2032\",\"2033\"];", alanlar);
+            Assert.Contains("['Borç','100','70','0','20'],['Ödenen','40','30','50','0']], type: 'bar'", alanlar);
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using Belribex.Web.Utils;
 using Xunit;
 
@@ -15,6 +17,7 @@ namespace Belribex.Tests
             string sifreli = Tools.Md5Cryptasyon.Encrypt("Veli Sifresi 123");
             Assert.NotEqual("Veli Sifresi 123", sifreli);
             Assert.Equal("Veli Sifresi 123", Tools.Md5Cryptasyon.Decrypt(sifreli));
+            Assert.Equal("Şifre: Güçlü Ağaç", Tools.Md5Cryptasyon.Decrypt(Tools.Md5Cryptasyon.Encrypt("Şifre: Güçlü Ağaç")));
             Assert.Equal("", Tools.Md5Cryptasyon.Encrypt(null));
         }
 
@@ -56,21 +59,33 @@ namespace Belribex.Tests
         [Fact]
         public void SendMailDeliversToTheSmtpServer()
         {
-            string konu = "Deneme " + Guid.NewGuid();
-            Assert.True(Tools.SendMail("veli@example.com", konu, "<b>Merhaba</b>", "Okul"));
-            string kutu = Path.Combine(Environment.GetEnvironmentVariable("BELRIBEX_RUN") ?? "/tmp/belribex-run", "mail", "new");
-            Assert.Contains(Directory.GetFiles(kutu).Select(File.ReadAllText), posta => posta.Contains(konu) && posta.Contains("veli@example.com"));
-            Assert.False(Tools.SendMail("adres değil", konu, "x", "Okul"));
+            // The run's mail server wants STARTTLS and the password of App.config; its certificate is the one tests/run.sh made.
+            string calisma = Environment.GetEnvironmentVariable("BELRIBEX_RUN") ?? "/tmp/belribex-run";
+            string sertifika = new X509Certificate2(Path.Combine(calisma, "smtp.crt")).GetCertHashString();
+            ServicePointManager.ServerCertificateValidationCallback = (s, gelen, zincir, hatalar) => gelen.GetCertHashString() == sertifika;
+            try
+            {
+                string konu = "Deneme " + Guid.NewGuid();
+                Assert.True(Tools.SendMail("veli@example.com", konu, "<b>Merhaba</b>", "Okul"));
+                Assert.Contains(Directory.GetFiles(Path.Combine(calisma, "mail", "new")).Select(File.ReadAllText), posta => posta.Contains(konu) && posta.Contains("veli@example.com"));
+                Assert.False(Tools.SendMail("adres değil", konu, "x", "Okul"));
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
+            }
         }
 
         [Fact]
-        public void StDbParamListCountsWhatIsAdded()
+        public void StDbParamListCountsWhatItHolds()
         {
             var liste = new Structs.stDbParamList();
             liste.Add("ID", 7);
             liste.Add(new Structs.stDbParam { ParamName = "ADI", ParamValue = "Ali" });
             Assert.Equal(2, liste.Count);
             Assert.Equal("7", liste.GetParamList()[0].ParamValue);
+            liste.Clear();
+            Assert.Equal(0, liste.Count);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Belribex.WebNet.Servis.Classes
                       SQL.DatabaseName,
                       SQL.DatabaseUserName,
                       SQL.DatabasePassword), "").Replace("{OGRENCIADISOYADI}", OgrenciAdiSoyadi);
-                if (Convert.ToInt32(pOgrenciId) > 0)
+                if (ogrenciNo > 0)
                 {
                     return $" <div class=\"{MesajTuru.Basarili}\" role=\"alert\">{MesajTahsilatiGor}</div>";
                 }

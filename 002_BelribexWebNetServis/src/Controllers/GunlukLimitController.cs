@@ -32,7 +32,7 @@ namespace Belribex.WebNet.Servis.Controllers
                 string kategoriId = collection["KATEGORIGRUPID"];
                 string gunlukLimit = collection["GUNLUKLIMIT"];
                 if (!string.IsNullOrEmpty(ogrenciId) && !string.IsNullOrEmpty(kategoriId) && !string.IsNullOrEmpty(gunlukLimit)
-                    && IsId(ogrenciId) && IsId(kategoriId) && IsAmount(gunlukLimit))
+                    && IsId(ogrenciId) && IsId(kategoriId) && IsAmount(gunlukLimit) && new DropDownList().VeliOgrencisiMi(Session["USERID"], ogrenciId))
                 {
                     var dt = SQL.GetDataTable(string.Format("SELECT * FROM dbo.DEF_OGRENCI_HARCAMALIMIT WHERE PERSONELID = {0} AND KATEGORIGRUPID = {1}", ogrenciId, kategoriId), ServerName, DataBase, DbUser, DbUserPw);
                     if (dt.Rows.Count == 0)
@@ -77,7 +77,7 @@ namespace Belribex.WebNet.Servis.Controllers
             decimal limit = 0;
             string str = "Bu kategori için belirlenmiş bir günlük harcama limiti bulunmuyor.";
 
-            if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(kid) && IsId(id) && IsId(kid))
+            if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(kid) && IsId(id) && IsId(kid) && new DropDownList().VeliOgrencisiMi(Session["USERID"], id))
             {
                 var result = Utility.Nvl(SQL.ExecuteScalar(string.Format("SELECT GUNLUKLIMIT FROM dbo.DEF_OGRENCI_HARCAMALIMIT WHERE PERSONELID = {0} AND KATEGORIGRUPID = {1}", id, kid), ServerName, DataBase, DbUser, DbUserPw), "");
                 if (!string.IsNullOrEmpty(result))

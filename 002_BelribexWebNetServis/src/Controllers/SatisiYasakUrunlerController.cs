@@ -20,7 +20,7 @@ namespace Belribex.WebNet.Servis.Controllers
             string vUrunId = Request.QueryString["URUNID"];
 
             string _strFiltre = "";
-            if(!String.IsNullOrEmpty(vOgrId))
+            if(!String.IsNullOrEmpty(vOgrId) && new DropDownList().VeliOgrencisiMi(Session["USERID"], vOgrId))
             {
                 if (!String.IsNullOrEmpty(vIzinliMi))
                 {
@@ -105,7 +105,7 @@ namespace Belribex.WebNet.Servis.Controllers
             string vFiltre = "";
             try
             {
-                if (String.IsNullOrEmpty(Convert.ToString(ViewBag.OGRENCIID)))
+                if (String.IsNullOrEmpty(Convert.ToString(ViewBag.OGRENCIID)) || !new DropDownList().VeliOgrencisiMi(Session["USERID"], (string)ViewBag.OGRENCIID))
                 {
                     ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", 0);
                     List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -99) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));

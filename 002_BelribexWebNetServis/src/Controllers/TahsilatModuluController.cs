@@ -129,7 +129,7 @@ namespace Belribex.WebNet.Servis.Controllers
         public ActionResult TahsilatSonucu()
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             string _cariId = Request.QueryString["CariId"];
             string _tutar = Request.QueryString["Tutar"];
             if (string.IsNullOrEmpty(Utility.Nvl(Session["CARIID"], "")))
@@ -211,6 +211,8 @@ namespace Belribex.WebNet.Servis.Controllers
                     return Redirect(string.Format("/TahsilatModulu/Odeme?MesajTipi={0}&Mesaj={1}&OGRENCIID={2}&Tutar={3}", xUtils.MesajTuruSec.Hata, ViewBag.BankaSonuc, _cariId, _tutar));
                 }
 
+                // The student is the one the order names: the bank's hash covers the oid, not the query string.
+                _cariId = Utility.Nvl(Request.Form.Get("oid"), "").Split('-')[0];
                 reLoginVeli(_cariId);
 
                 string Name = new xUtils.SanalPosBankaBilgileri.IsBankasi().IsYeriKullaniciAdi;
@@ -439,9 +441,8 @@ namespace Belribex.WebNet.Servis.Controllers
                         webRequest.ContentType = "application/x-www-form-urlencoded";
                         webRequest.ContentLength = bytes.Length;
 
-                        Stream outstream = webRequest.GetRequestStream();
-                        outstream.Write(bytes, 0, bytes.Length);
-                        outstream.Close();
+                        using (Stream outstream = webRequest.GetRequestStream())
+                            outstream.Write(bytes, 0, bytes.Length);
 
                         response = (HttpWebResponse)webRequest.GetResponse();
 

@@ -12,15 +12,19 @@ namespace Belribex.WebNet.Servis.Controllers
         // GET: UserOp
         public ActionResult Index()
         {
+            if (Session["USERID"] == null)
+                return new HttpStatusCodeResult(403, "Oturum yok");
             string Sil = Request.QueryString["Sil"];
             if (!string.IsNullOrEmpty(Sil))
             {
-                int ID = Convert.ToInt32(Sil);
+                int ID;
+                int.TryParse(Sil, out ID);
                 if (ID>0)
                 {
                     try
                     {
-                        SQL.ExecuteScalar($"delete dbo.AUTH_USERS where USERID={ID}", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword);
+                        if (SQL.ExecuteNonQuery($"delete dbo.AUTH_USERS where USERID={ID}", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword) == "")
+                            throw new Exception("Silme komutu çalışmadı.");
                         ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Tamam, $"Kayıt başarıyla Silinmiştir.");
                     }
                     catch (Exception exc)

@@ -18,6 +18,13 @@ namespace Belribex.WebNet.Servis.Repository
                 SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
         }
 
+        /// <summary>Is pOgrenciId one of the students of parent pVeliId?</summary>
+        public bool VeliOgrencisiMi(object pVeliId, string pOgrenciId)
+        {
+            return GetAllOgrenciler(string.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", pVeliId))
+                .Exists(o => o.ID.ToString() == pOgrenciId);
+        }
+
         public List<Secenek> GunlukLimitKategori(string pFiltre)
         {
             return Helper.DataTableToList<Secenek>(SQL.GetDataTable(
