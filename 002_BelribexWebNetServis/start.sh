@@ -14,8 +14,9 @@ nohup fastcgi-mono-server4 /socket=tcp:127.0.0.1:9000 /applications=/:"$here/src
 echo $! > "$run/fastcgi.pid"
 sed "s#@SITE@#$here/src#g; s#@RUN@#$run#g" "$here/nginx.conf" > "$run/nginx.conf"
 nginx -c "$run/nginx.conf"
+# The site is up once the users page answers a visitor who is not signed in: 403.
 for i in $(seq 120); do
-    [ "$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/UserOp/Index)" = 200 ] && break
+    [ "$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/UserOp/Index)" = 403 ] && break
     sleep 1
 done
 echo "The site is at http://127.0.0.1:8080/ (sign in: /TahsilatModulu/reLoginVeli?pOgrenciId=1); stop it with $(basename "$here")/stop.sh"
