@@ -30,9 +30,7 @@ namespace Belribex.Web.Utils
                 tripleDESCryptoServiceProvider.Key =
                    cryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(cryptoKey));
                 tripleDESCryptoServiceProvider.IV = IV;
-                string str =
-                   Convert.ToBase64String(tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
-                return str;
+                return Convert.ToBase64String(tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
             }
 
             public static string Decrypt(string sDecrypteText)
@@ -47,9 +45,7 @@ namespace Belribex.Web.Utils
                 tripleDESCryptoServiceProvider.Key =
                    cryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(cryptoKey));
                 tripleDESCryptoServiceProvider.IV = IV;
-                string str =
-                   Encoding.UTF8.GetString(tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
-                return str;
+                return Encoding.UTF8.GetString(tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
             }
         }
         
@@ -88,8 +84,7 @@ namespace Belribex.Web.Utils
 
                 try
                 {
-                    int deger = int.Parse(pMetin);
-                    return deger;
+                    return int.Parse(pMetin);
                 }
                 catch
                 {
@@ -160,16 +155,16 @@ namespace Belribex.Web.Utils
                 ondalik += "0";
                 ondalik = ondalik.Substring(0, 2);
             }
-            int te = 0;
-            if (tam.Length % 3 == 0) te = tam.Length / 3; else te = (tam.Length / 3) + 1;
-            int q = tam.Length % 3;
-            int[] sayilar = new int[te];
-            int b = 0; if (q != 0) { sayilar[0] = int.Parse(tam.Substring(0, q)); b = 1; }
-            int qq = q;
-            while (qq + 2 < (tam.Length))
+            int grupSayisi = 0;
+            if (tam.Length % 3 == 0) grupSayisi = tam.Length / 3; else grupSayisi = (tam.Length / 3) + 1;
+            int ilkGrupHaneSayisi = tam.Length % 3;
+            int[] sayilar = new int[grupSayisi];
+            int grup = 0; if (ilkGrupHaneSayisi != 0) { sayilar[0] = int.Parse(tam.Substring(0, ilkGrupHaneSayisi)); grup = 1; }
+            int konum = ilkGrupHaneSayisi;
+            while (konum + 2 < (tam.Length))
             {
-                sayilar[b] = int.Parse(tam.Substring(qq, 3));
-                b++; qq += 3;
+                sayilar[grup] = int.Parse(tam.Substring(konum, 3));
+                grup++; konum += 3;
             }
             string cevap = "";
             string[] ilk9 = {"","Bir" , "İki" , "Üç", "Dört"
@@ -179,27 +174,24 @@ namespace Belribex.Web.Utils
             string[] sayibirimi = {"" , "Bin" , "Milyon"
 			, "Milyar" , "Trilyon" };
             string[] kurustirilcek = { "TL", "KURUŞ" };
-            for (int bb = sayilar.Length - 1; bb >= 0; bb--)
+            for (int sira = sayilar.Length - 1; sira >= 0; sira--)
             {
                 string ara = "";
-                if (sayilar[bb] / 100 != 0)
+                if (sayilar[sira] / 100 != 0)
                 {
-                    int denk = 1000;
-                    if ((sayilar[bb] % denk) / 100 == 1)
+                    if ((sayilar[sira] % 1000) / 100 == 1)
                         ara = ara + onlar[10];
                     else
-                        ara = ara + ilk9[((sayilar[bb] % denk) / 100)] + onlar[10];
+                        ara = ara + ilk9[((sayilar[sira] % 1000) / 100)] + onlar[10];
                 }
-                if (sayilar[bb] / 10 != 0)
+                if (sayilar[sira] / 10 != 0)
                 {
-                    int denk = 100;
-                    ara = ara + onlar[((sayilar[bb] % denk) / 10)];
+                    ara = ara + onlar[((sayilar[sira] % 100) / 10)];
                 }
-                int denk2 = 10;
-                ara = ara + ilk9[(sayilar[bb] % denk2)];
-                if (sayilar[bb] == 1 && sayilar.Length - 1 - bb == 1)
+                ara = ara + ilk9[(sayilar[sira] % 10)];
+                if (sayilar[sira] == 1 && sayilar.Length - 1 - sira == 1)
                     ara = "";
-                cevap = ara + (sayilar[bb] != 0 ? sayibirimi[sayilar.Length - 1 - bb] : "") + cevap;
+                cevap = ara + (sayilar[sira] != 0 ? sayibirimi[sayilar.Length - 1 - sira] : "") + cevap;
             }
             if (cevap.Length >= 6)
             {
@@ -257,8 +249,7 @@ namespace Belribex.Web.Utils
             try
             {
                 // The image reads its stream for as long as it lives, so the stream stays open with it.
-                Image returnImage = Image.FromStream(new MemoryStream(byteArrayIn));
-                return returnImage;
+                return Image.FromStream(new MemoryStream(byteArrayIn));
             }
             catch
             {
