@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 
 namespace Belribex.WebTools.Classes
 {
@@ -22,8 +21,7 @@ namespace Belribex.WebTools.Classes
                     {
                         try
                         {
-                            PropertyInfo propertyInfo = obj.GetType().GetProperty(prop.Name);
-                            propertyInfo.SetValue(obj, Convert.ChangeType(row[prop.Name], propertyInfo.PropertyType), null);
+                            prop.SetValue(obj, Convert.ChangeType(row[prop.Name], prop.PropertyType), null);
                         }
                         catch
                         {

@@ -13,7 +13,7 @@ namespace Belribex.WebTools.Classes
     {
         private const string UserIdDefault = null;
         private const string InitialCatalogDefault = null;
-        private const string DataSourcedefault = null;
+        private const string DataSourceDefault = null;
         private const string PasswordDefault = null;
 
         public static string DatabaseIp { get { return ConfigurationManager.AppSettings["DatabaseIp"]; } }
@@ -22,7 +22,7 @@ namespace Belribex.WebTools.Classes
         public static string DatabasePassword { get { return ConfigurationManager.AppSettings["DatabasePassword"]; } }
 
         public static string ExecuteScalar(string pSql = "",
-            string DataSource = DataSourcedefault,
+            string DataSource = DataSourceDefault,
             string InitialCatalog = InitialCatalogDefault,
             string UserId = UserIdDefault,
             string Password = PasswordDefault)
@@ -48,7 +48,7 @@ namespace Belribex.WebTools.Classes
         }
 
         public static string ExecuteNonQuery(string pSql = "",
-            string DataSource = DataSourcedefault,
+            string DataSource = DataSourceDefault,
             string InitialCatalog = InitialCatalogDefault,
             string UserId = UserIdDefault,
             string Password = PasswordDefault)
@@ -74,7 +74,7 @@ namespace Belribex.WebTools.Classes
         }
 
         public static DataTable GetDataTable(string pSql = "",
-            string DataSource = DataSourcedefault,
+            string DataSource = DataSourceDefault,
             string InitialCatalog = InitialCatalogDefault,
             string UserId = UserIdDefault,
             string Password = PasswordDefault)
@@ -115,8 +115,6 @@ namespace Belribex.WebTools.Classes
 
             try
             {
-                string vReturn;
-
                 string vColums = "";
                 string vValues = "";
 
@@ -146,13 +144,11 @@ namespace Belribex.WebTools.Classes
                 vColums = vColums.Remove(vColums.Length - 1, 1);
                 vValues = vValues.Remove(vValues.Length - 1, 1);
 
-                vReturn = ExecuteNonQuery(("SET DATEFORMAT DMY INSERT INTO " + pTableName + "(" + vColums + ")" + " VALUES (" + vValues + ")").Replace("'GETDATE()'", "GETDATE()"),
-                                              DataSourcedefault,
+                return ExecuteNonQuery(("SET DATEFORMAT DMY INSERT INTO " + pTableName + "(" + vColums + ")" + " VALUES (" + vValues + ")").Replace("'GETDATE()'", "GETDATE()"),
+                                              DataSourceDefault,
                                               InitialCatalogDefault,
                                               UserIdDefault,
                                               PasswordDefault);
-
-                return vReturn;
             }
             catch (Exception err)
             {
@@ -182,21 +178,14 @@ namespace Belribex.WebTools.Classes
 
                 string vSql = "set dateformat dmy UPDATE  " + pTableName + " SET " + vParamList + " WHERE " + (pWhere.Length > 0 ? pWhere : " 1=1 ");
 
-                string vReturn = ExecuteNonQuery(vSql.Replace("'SYSDATE'", "SYSDATE"),
-                                                    DataSourcedefault,
+                return ExecuteNonQuery(vSql.Replace("'SYSDATE'", "SYSDATE"),
+                                                    DataSourceDefault,
                                                     InitialCatalogDefault,
                                                     UserIdDefault,
                                                     PasswordDefault);
-
-                return vReturn;
             }
-            catch (Exception err)
+            catch (Exception)
             {
-                string vMessage = "ExecuteSql \n" +
-                                  MethodBase.GetCurrentMethod().Name + "\n"
-                                + err.Message
-                                + err.StackTrace;
-
                 return -1;
             }
         }

@@ -136,9 +136,6 @@ namespace Belribex.WebTools.Classes
             int srcLen = arySrc.Length;
             if (srcLen == 0) return aryDest;
 
-            int destRank = aryDest.Rank;
-            int srcRank = arySrc.Rank;
-
             if (srcLen > aryDest.Length) srcLen = aryDest.Length;
 
             if (arySrc.Rank > 1)

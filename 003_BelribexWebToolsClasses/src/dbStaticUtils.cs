@@ -13,8 +13,7 @@ namespace Belribex.WebTools.Classes
                 if (string.IsNullOrEmpty(pSqeName))
                     return "EKSİK BİLGİSequence Adını girmediniz. Lütfen Sequence Adını giriniz.";
 
-                string vSeqValue = Convert.ToString(
-                                                SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]"))));
+                string vSeqValue = SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]")));
 
                 //Eğer Sequence yoksa, önce sequence i oluştur.
                 if (vSeqValue == "")
@@ -28,7 +27,7 @@ namespace Belribex.WebTools.Classes
                         Utility.Nvl(SQL.ExecuteScalar(string.Format("select max([{0}])+1 from [{1}] ", vColunName.Replace("]", "]]"), vTableName.Replace("]", "]]"))), "1");
 
                     dbStaticUtils.CreateSequence(pSqeName, vNextValue, true);
-                    vSeqValue = Convert.ToString(SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]"))));
+                    vSeqValue = SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]")));
                 }
 
                 return vSeqValue;

@@ -14,9 +14,7 @@ namespace Belribex.WebTools.Classes
             string vExtension = Path.GetExtension(pFileName);
             Random vRandom = new Random();
 
-            string vSaveFileName = Convert.ToString(string.Format("{0}{1}", vRandom.Next(), vExtension));
-
-            return vSaveFileName;
+            return string.Format("{0}{1}", vRandom.Next(), vExtension);
         }
     }
 
@@ -38,8 +36,8 @@ namespace Belribex.WebTools.Classes
 
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                vBuilder.Append(string.Format("['{0}', {1}],", HttpUtility.JavaScriptStringEncode(Convert.ToString(dt.Rows[i][string.Format("{0}", pAdiKolon)])),
-                                                        Convert.ToString(dt.Rows[i][string.Format("{0}", pDegerKolon)]).Replace(",", ".")));
+                vBuilder.Append(string.Format("['{0}', {1}],", HttpUtility.JavaScriptStringEncode(Convert.ToString(dt.Rows[i][pAdiKolon])),
+                                                        Convert.ToString(dt.Rows[i][pDegerKolon]).Replace(",", ".")));
             }
 
             vBuilder.Append("], type: '" + pChartTipi + "' }, bindto: " + pChartDivId + ",bar: {space: 0.25}");
@@ -61,8 +59,8 @@ namespace Belribex.WebTools.Classes
         {
             DataTable yillar = SQL.GetDataTable("SELECT DONEMYIL FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY DONEMYIL ASC");
 
-            DataTable borcgtable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(CASE WHEN ISNULL(ISODENDI,0)=0 THEN TOPLAMTUTAR ELSE 0 END)) SAYILAR FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
-            DataTable odenengtable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(CASE WHEN ISNULL(ISODENDI,0)=1 THEN TOPLAMTUTAR ELSE 0 END)) SAYILAR FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
+            DataTable borcTable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(CASE WHEN ISNULL(ISODENDI,0)=0 THEN TOPLAMTUTAR ELSE 0 END)) SAYILAR FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
+            DataTable odenenTable = SQL.GetDataTable("SELECT CONVERT(DECIMAL,SUM(CASE WHEN ISNULL(ISODENDI,0)=1 THEN TOPLAMTUTAR ELSE 0 END)) SAYILAR FROM dbo.OIS_FATURALAR GROUP BY DONEMYIL ORDER BY  DONEMYIL ASC");
 
             StringBuilder vBuilder = new StringBuilder();
 
@@ -93,18 +91,18 @@ namespace Belribex.WebTools.Classes
             StringBuilder odenen = new StringBuilder();
 
             borc.Append("['Borç',");
-            for (int i = 0; i < borcgtable.Rows.Count; i++)
+            for (int i = 0; i < borcTable.Rows.Count; i++)
             {
-                if (i + 1 == borcgtable.Rows.Count)
+                if (i + 1 == borcTable.Rows.Count)
                 {
                     borc.Append(string.Format("'{0}'",
-                                               borcgtable.Rows[i][string.Format("{0}", pDegerKolon)])
+                                               borcTable.Rows[i][pDegerKolon])
                              );
                 }
                 else
                 {
                     borc.Append(string.Format("'{0}',",
-                                               borcgtable.Rows[i][string.Format("{0}", pDegerKolon)])
+                                               borcTable.Rows[i][pDegerKolon])
                              );
                 }
             }
@@ -112,18 +110,18 @@ namespace Belribex.WebTools.Classes
             vBuilder.Append(borc.ToString());
 
             odenen.Append("['Ödenen',");
-            for (int i = 0; i < odenengtable.Rows.Count; i++)
+            for (int i = 0; i < odenenTable.Rows.Count; i++)
             {
-                if (i + 1 == odenengtable.Rows.Count)
+                if (i + 1 == odenenTable.Rows.Count)
                 {
                     odenen.Append(string.Format("'{0}'",
-                                               odenengtable.Rows[i][string.Format("{0}", pDegerKolon)])
+                                               odenenTable.Rows[i][pDegerKolon])
                              );
                 }
                 else
                 {
                     odenen.Append(string.Format("'{0}',",
-                                               odenengtable.Rows[i][string.Format("{0}", pDegerKolon)])
+                                               odenenTable.Rows[i][pDegerKolon])
                              );
                 }
             }
