@@ -27,9 +27,7 @@ namespace Belribex.WebNet.Servis.Classes
 
         public string addZero(string id)
         {
-            string sonuc = id;
-            sonuc = id.PadRight(20, '0');
-            return sonuc;
+            return id.PadRight(20, '0');
         }
 
         public string MesajGoster(int pMesajTuruSec, string pMesaj, string pOgrenciId = "")
@@ -82,8 +80,7 @@ namespace Belribex.WebNet.Servis.Classes
         public string GetSHA1(String SHA1Data)
         {
             System.Security.Cryptography.SHA1CryptoServiceProvider sha1Hasher = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-            string sha = SHA1Data;
-            byte[] dataToHash = System.Text.Encoding.GetEncoding("ISO-8859-9").GetBytes(sha);
+            byte[] dataToHash = System.Text.Encoding.GetEncoding("ISO-8859-9").GetBytes(SHA1Data);
             byte[] hashedBytes = sha1Hasher.ComputeHash(dataToHash);
 
             return GetHexaDecimal(hashedBytes);

@@ -92,8 +92,7 @@ namespace Belribex.WebNet.Servis.Controllers
             }
             try
             {
-                var x = new d<string>(str);
-                return Json(x);
+                return Json(new JsonSonuc<string>(str));
             }
             catch (Exception ex)
             {

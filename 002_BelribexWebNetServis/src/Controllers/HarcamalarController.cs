@@ -26,7 +26,7 @@ namespace Belribex.WebNet.Servis.Controllers
                                                         SQL.DatabaseUserName,
                                                         SQL.DatabasePassword));
             ViewBag.HARCAMATOPLAM = 0;
-            return View(model); ;
+            return View(model);
         }
         [HttpPost]
         [ValidateAntiForgeryToken]
@@ -69,13 +69,13 @@ namespace Belribex.WebNet.Servis.Controllers
                         SQL.DatabaseName,
                         SQL.DatabaseUserName,
                         SQL.DatabasePassword);
-            var datass = string.Format(@"SELECT ID,dbo.fncGetADI_DEF_MUHASEBE_HIZMETURUN(URUNHIZMETID) MALZEME,MIKTAR,
+            var sql = string.Format(@"SELECT ID,dbo.fncGetADI_DEF_MUHASEBE_HIZMETURUN(URUNHIZMETID) MALZEME,MIKTAR,
                             FIYAT,BORC,INSERT_DATE,dbo.FNCGETKULLANICIADISOYADI(INSERT_USERID) SATISIYAPAN FROM dbo.MUHASEBE_FATURADETAY 
                             WHERE  FORMTURUID = 9 {0}", stringBuilder.ToString());
             ModelState.Clear();
             ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(string.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", ViewBag.OGRENCIID);
             return View(Helper.DataTableToList<Harcamalar>(SQL.GetDataTable(
-                        datass,
+                        sql,
                         SQL.DatabaseIp,
                         SQL.DatabaseName,
                         SQL.DatabaseUserName,

@@ -24,9 +24,7 @@ namespace Belribex.WebNet.Servis.Controllers
             {
                 if (!String.IsNullOrEmpty(vIzinliMi))
                 {
-                    _strFiltre = (Request.Form["AKTIFDURUM"] == "1") ?
-                                      String.Format(" AND (SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID =  {0})={1}", FncSayiKontrol(vOgrId), FncSayiKontrol(vAktifDurum)) :
-                                      String.Format(" AND (SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID =  {0})={1}", FncSayiKontrol(vOgrId), FncSayiKontrol(vAktifDurum));
+                    _strFiltre = String.Format(" AND (SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID =  {0})={1}", FncSayiKontrol(vOgrId), FncSayiKontrol(vAktifDurum));
 
                     if (vAktifDurum == "1")
                         ViewBag.ISIZINLI = "checked";
@@ -49,7 +47,7 @@ namespace Belribex.WebNet.Servis.Controllers
             else
             {
                 ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", 0);
-                List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -1) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
+                List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -1) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
                 ViewBag.HARCAMATOPLAM = 0;
                 return View(_dataList);
             }
@@ -108,7 +106,7 @@ namespace Belribex.WebNet.Servis.Controllers
                 if (String.IsNullOrEmpty(Convert.ToString(ViewBag.OGRENCIID)) || !new DropDownList().VeliOgrencisiMi(Session["USERID"], (string)ViewBag.OGRENCIID))
                 {
                     ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", 0);
-                    List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(String.Format("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -99) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1"), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
+                    List<SatisEngelleme> _dataList = Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable("SELECT ID,ADI MALZEME,SATISFIYATI,(SELECT COUNT(d.ID) FROM dbo.DEF_ENGELLENECEK_HIZMETURUN d WHERE d.URUNID = t.ID AND d.PERSONELID = -99) AKTIFMI FROM dbo.viewDEF_MUHASEBE_HIZMETURUN t WHERE ID = -99 AND ISNULL(ISMALZEME,0) = 1", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword));
                     ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Uyari, "Lütfen Yasaklı Ürün Durumunu Sorgulayacağınız Öğrenciyi Seçiniz!");
                     return View(_dataList);
                 }
@@ -125,7 +123,7 @@ namespace Belribex.WebNet.Servis.Controllers
                 ViewBag.OgrenciData = new SelectList(new DropDownList().GetAllOgrenciler(String.Format(" AND ID IN(SELECT OGRENCIID FROM dbo.DEF_VELIKULLANICI_OGRENCILERI WHERE VELIID = {0})", Session["USERID"].ToString())), "ID", "ADI", ViewBag.OGRENCIID);
                 return View(Helper.DataTableToList<SatisEngelleme>(SQL.GetDataTable(vSqlStr, SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword)));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return View();
             }

@@ -141,8 +141,6 @@ namespace Belribex.WebNet.Servis.Controllers
             }
 
             string _orderId = Utility.Nvl(dbStaticUtils.GetSequenceValue("SQE_MUHASEBE_FATURA_ID"), "");            
-            string _cariAdi = Utility.Nvl(SQL.ExecuteScalar(string.Format("SELECT ADI + ' ' + SOYADI FROM dbo.PERSONEL_TANIM WHERE ID = {0}", SqlSayi(_cariId)), SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword),"");
-            string _veliAdi = Utility.Nvl(Session["USERNAME"], "");
             string _ahash = "";
             if (string.IsNullOrEmpty(_ahash))
             {
@@ -164,7 +162,6 @@ namespace Belribex.WebNet.Servis.Controllers
 
             if (string.IsNullOrEmpty(_tutar))
                 _tutar = Utility.Nvl(Session["ToplamTutar"], "");
-            string _taksitTutarlar = Utility.Nvl(Session["Taksitler"], "");     
             
 
             string sonuc = Request.QueryString["sonuc"];
@@ -173,13 +170,6 @@ namespace Belribex.WebNet.Servis.Controllers
                 ViewBag.BankaSonuc = "İşlem Başarılı";
 
                 XmlDocument xmlDoc = new XmlDocument();
-
-                System.Collections.IEnumerator formValues = Request.Form.GetEnumerator();
-                while (formValues.MoveNext())
-                {
-                    string strKey = (string)formValues.Current;
-                    string strValue = Request.Form.Get(strKey);
-                }
 
                 string hashparams = Request.Form.Get("HASHPARAMS");
                 string hashparamsval = Request.Form.Get("HASHPARAMSVAL");
@@ -265,8 +255,8 @@ namespace Belribex.WebNet.Servis.Controllers
                     string s_postalcode = "";
                     string Extra = "";
 
-                    XmlDeclaration xMlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", "ISO-8859-9", "yes");
-                    xmlDoc.AppendChild(xMlDeclaration);
+                    XmlDeclaration xmlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", "ISO-8859-9", "yes");
+                    xmlDoc.AppendChild(xmlDeclaration);
 
                     XmlElement cC5Request = xmlDoc.CreateElement("CC5Request");
                     xmlDoc.AppendChild(cC5Request);
@@ -315,9 +305,9 @@ namespace Belribex.WebNet.Servis.Controllers
                     type.AppendChild(xmlDoc.CreateTextNode(Type));
                     cC5Request.AppendChild(type);
 
-                    XmlElement numject = xmlDoc.CreateElement("Number");
-                    numject.AppendChild(xmlDoc.CreateTextNode(creditcard));
-                    cC5Request.AppendChild(numject);
+                    XmlElement number = xmlDoc.CreateElement("Number");
+                    number.AppendChild(xmlDoc.CreateTextNode(creditcard));
+                    cC5Request.AppendChild(number);
 
                     XmlElement expires = xmlDoc.CreateElement("Expires");
                     expires.AppendChild(xmlDoc.CreateTextNode(Expires));
@@ -434,7 +424,7 @@ namespace Belribex.WebNet.Servis.Controllers
                             ViewBag.BankaSonuc = "Ödeme Xml Post ediliyor";
 
                         HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(url);
-                        string req = "DATA=" + xml.ToString();
+                        string req = "DATA=" + xml;
                         byte[] bytes = Encoding.GetEncoding("ISO-8859-9").GetBytes(req);
 
                         webRequest.Method = "POST";
@@ -470,9 +460,9 @@ namespace Belribex.WebNet.Servis.Controllers
                             return Redirect(string.Format("/TahsilatModulu/Odeme?MesajTipi={0}&Mesaj={1}&OGRENCIID={2}&Tutar={3}", xUtils.MesajTuruSec.Hata, ViewBag.BankaSonuc,_cariId,_tutar));
                         }
                     }
-                    catch (Exception XmlException)
+                    catch (Exception ex)
                     {
-                        ViewBag.BankaSonuc = "--catch (Exception ex)--" + XmlException.Message + "-*-biter mesaj";
+                        ViewBag.BankaSonuc = "--catch (Exception ex)--" + ex.Message + "-*-biter mesaj";
                         return Redirect(string.Format("/TahsilatModulu/Odeme?MesajTipi={0}&Mesaj={1}&OGRENCIID={2}&Tutar={3}", xUtils.MesajTuruSec.Hata, ViewBag.BankaSonuc,_cariId,_tutar));
                     }
                     finally

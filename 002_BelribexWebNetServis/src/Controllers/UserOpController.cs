@@ -25,7 +25,7 @@ namespace Belribex.WebNet.Servis.Controllers
                     {
                         if (SQL.ExecuteNonQuery($"delete dbo.AUTH_USERS where USERID={ID}", SQL.DatabaseIp, SQL.DatabaseName, SQL.DatabaseUserName, SQL.DatabasePassword) == "")
                             throw new Exception("Silme komutu çalışmadı.");
-                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Tamam, $"Kayıt başarıyla Silinmiştir.");
+                        ViewBag.MesajGoster = WebUtils.CssMesaj(WebUtils.MesajTipi.Tamam, "Kayıt başarıyla Silinmiştir.");
                     }
                     catch (Exception exc)
                     {

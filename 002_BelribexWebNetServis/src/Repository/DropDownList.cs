@@ -33,11 +33,11 @@ namespace Belribex.WebNet.Servis.Repository
         }
     }
 
-    public class d<T>
+    public class JsonSonuc<T>
     {
         public T Data { get; set; }
 
-        public d(T pData)
+        public JsonSonuc(T pData)
         {
             Data = pData;
         }
