@@ -21,6 +21,15 @@ namespace Belribex.WebTools.Classes
         public static string DatabaseUserName { get { return ConfigurationManager.AppSettings["DatabaseUserName"]; } }
         public static string DatabasePassword { get { return ConfigurationManager.AppSettings["DatabasePassword"]; } }
 
+        private static SqlConnection CreateConnection(string DataSource, string InitialCatalog, string UserId, string Password)
+        {
+            return new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
+                                     DataSource ?? DatabaseIp,
+                                     InitialCatalog ?? DatabaseName,
+                                     UserId ?? DatabaseUserName,
+                                     Password ?? DatabasePassword));
+        }
+
         public static string ExecuteScalar(string pSql = "",
             string DataSource = DataSourceDefault,
             string InitialCatalog = InitialCatalogDefault,
@@ -29,11 +38,7 @@ namespace Belribex.WebTools.Classes
         {
             try
             {
-                using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
-                                               DataSource ?? DatabaseIp,
-                                               InitialCatalog ?? DatabaseName,
-                                               UserId ?? DatabaseUserName,
-                                               Password ?? DatabasePassword)))
+                using (SqlConnection conn = CreateConnection(DataSource, InitialCatalog, UserId, Password))
                 {
                     conn.Open();
                     string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteScalar());
@@ -55,11 +60,7 @@ namespace Belribex.WebTools.Classes
         {
             try
             {
-                using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
-                                               DataSource ?? DatabaseIp,
-                                               InitialCatalog ?? DatabaseName,
-                                               UserId ?? DatabaseUserName,
-                                               Password ?? DatabasePassword)))
+                using (SqlConnection conn = CreateConnection(DataSource, InitialCatalog, UserId, Password))
                 {
                     conn.Open();
                     string vReturn = Convert.ToString(new SqlCommand(pSql, conn).ExecuteNonQuery());
@@ -81,11 +82,7 @@ namespace Belribex.WebTools.Classes
         {
             try
             {
-                using (SqlConnection conn = new SqlConnection(string.Format("Data Source={0}; Initial Catalog = {1}; User Id = {2}; Password = {3};",
-                                               DataSource ?? DatabaseIp,
-                                               InitialCatalog ?? DatabaseName,
-                                               UserId ?? DatabaseUserName,
-                                               Password ?? DatabasePassword)))
+                using (SqlConnection conn = CreateConnection(DataSource, InitialCatalog, UserId, Password))
                 {
                     using (SqlCommand Command = new SqlCommand(pSql, conn))
                     {
