@@ -13,7 +13,8 @@ namespace Belribex.WebTools.Classes
                 if (string.IsNullOrEmpty(pSqeName))
                     return "EKSİK BİLGİSequence Adını girmediniz. Lütfen Sequence Adını giriniz.";
 
-                string vSeqValue = SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]")));
+                string vNextValueSql = String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]"));
+                string vSeqValue = SQL.ExecuteScalar(vNextValueSql);
 
                 //Eğer Sequence yoksa, önce sequence i oluştur.
                 if (vSeqValue == "")
@@ -27,7 +28,7 @@ namespace Belribex.WebTools.Classes
                         Utility.Nvl(SQL.ExecuteScalar(string.Format("select max([{0}])+1 from [{1}] ", vColunName.Replace("]", "]]"), vTableName.Replace("]", "]]"))), "1");
 
                     dbStaticUtils.CreateSequence(pSqeName, vNextValue, true);
-                    vSeqValue = SQL.ExecuteScalar(String.Format("Select next value for [{0}] ", pSqeName.Replace("]", "]]")));
+                    vSeqValue = SQL.ExecuteScalar(vNextValueSql);
                 }
 
                 return vSeqValue;
