@@ -193,13 +193,6 @@ namespace Belribex.Web.Utils
                     ara = "";
                 cevap = ara + (sayilar[sira] != 0 ? sayibirimi[sayilar.Length - 1 - sira] : "") + cevap;
             }
-            if (cevap.Length >= 6)
-            {
-                if (cevap.Substring(0, 6) == "BirBin")
-                {
-                    cevap = cevap.Replace("BirBin", "Bin");
-                }
-            }
             cevap = cevap + kurustirilcek[0];
             if (ondalik != "")
             {
